@@ -9,7 +9,7 @@ namespace ProacServer
     using KactusDiscovery;
     using KNmProacBD.ServiceReference;
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class ProacService : IProacWcfService
     {
         static string g_usuario;
