@@ -182,7 +182,7 @@ namespace ProacServer
             Registrar("AS_GetProviderNames");
             lock (g_registros)
             {
-                return string.Join(",", g_registros.Where(par => par.Value.Count > 0).Select(par => par.Key));
+                return string.Join(",", g_registros.Keys);
             }
         }
 
