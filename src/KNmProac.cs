@@ -122,11 +122,10 @@ namespace KNmProacBD
             }
             catch (System.TimeoutException timeout)
             {
-                // Timeouts are retried here too, so an update may be applied twice if the first
-                // request reached the service before timing out.
+                // The request may have reached the service before timing out, so the session is
+                // rebuilt but the update is not sent again.
                 InicializaServer();
-                object oAS_ApplyUpdates = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return (oAS_ApplyUpdates == null) ? DBNull.Value : oAS_ApplyUpdates;
+                throw new System.Runtime.InteropServices.COMException(timeout.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -601,12 +600,10 @@ namespace KNmProacBD
             }
             catch (System.TimeoutException timeout)
             {
+                // As in AS_ApplyUpdates, the statement is not sent again after a timeout.
                 InicializaServer();
-                object[] pArrDatoIN = (object[])pDataIN;
-                object[] pArrDatoOUT;
-                int iEjecutarSQL = com.EjecutarSQL(pArrDatoIN, out pArrDatoOUT, out pStError);
-                pDataOUT = pArrDatoOUT;
-                return iEjecutarSQL;
+                throw new System.Runtime.InteropServices.COMException(timeout.GetType().FullName
+                    + "  " + this.Message);
             }
             catch (Exception e)
             {

@@ -20,6 +20,11 @@ namespace ProacServer
         /// The program codes that ActualizarSalidas received, in order.
         /// </summary>
         public static readonly List<string> Salidas = new List<string>();
+        /// <summary>
+        /// When set, it gets the name of each call of a logged-in session before the call is
+        /// answered; tests use it to count calls and to slow the server down.
+        /// </summary>
+        public static Action<string> AlRecibir;
 
         string usuario;
         string empresa;
@@ -61,6 +66,11 @@ namespace ProacServer
             if (usuario == null)
             {
                 throw new FaultException(operacion + ": la sesión no ha ingresado; llame primero a ProgramLogin");
+            }
+            var alRecibir = AlRecibir;
+            if (alRecibir != null)
+            {
+                alRecibir(operacion);
             }
         }
 

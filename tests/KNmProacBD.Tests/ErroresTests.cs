@@ -23,7 +23,9 @@ namespace KNmProacBD.Tests
             Assert.IsType<object[]>(proac.AS_GetRecords("vacio", 10, out recibidos, 0, "", ref parametros, ref owner));
 
             Reiniciar();
-            Assert.Equal(0, proac.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
+            // Under Mono the first call after the restart times out: the session is rebuilt, and
+            // the statement is not sent again.
+            Assert.Throws<COMException>(() => proac.EjecutarSQL(new object[] { "SELECT 1" }, out salida, out error));
             proac.Generic(new object[] { "a" }, out salida);
             Assert.Equal(new object[] { "ana", "a" }, (object[])salida);
 

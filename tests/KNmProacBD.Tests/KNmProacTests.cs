@@ -74,6 +74,10 @@ namespace KNmProacBD.Tests
 
             Assert.Equal(1, proac.EjecutarSQL(new object[] { "" }, out salida, out error));
             Assert.Equal("La sentencia SQL está vacía", error);
+
+            Demorar("EjecutarSQL");
+            Assert.Throws<COMException>(() => proac.EjecutarSQL(new object[] { "INSERT 1" }, out salida, out error));
+            Assert.Equal(1, recibidas);
         }
 
         [Fact]
@@ -102,6 +106,10 @@ namespace KNmProacBD.Tests
             Assert.Equal(new object[] { 1, "Ana" }, (object[])registros.Single());
 
             Assert.Contains(proveedor, ((string)proac.AS_GetProviderNames()).Split(','));
+
+            Demorar("AS_ApplyUpdates");
+            Assert.Throws<COMException>(() => proac.AS_ApplyUpdates(proveedor, new object[] { 2, "Luis" }, 0, out errores, ref owner));
+            Assert.Equal(1, recibidas);
         }
 
         [Fact]

@@ -1,9 +1,13 @@
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace KNmProacBD.Tests
 {
     using System;
     using System.Net;
     using System.Net.Sockets;
+    using System.Reflection;
     using System.ServiceModel;
+    using System.Threading;
     using ProacServer;
     using Xunit;
 
@@ -16,6 +20,7 @@ namespace KNmProacBD.Tests
         protected readonly int puerto;
         protected ServiceHost host;
         protected readonly KNmProac proac = new KNmProac();
+        protected int recibidas;
 
         protected ServidorDePrueba()
         {
@@ -45,8 +50,27 @@ namespace KNmProacBD.Tests
             host = ProacService.Iniciar(puerto, "ana", "secreto");
         }
 
+        /// <summary>
+        /// Makes the stand-in server take longer over operacion than the current channel waits for
+        /// it, and counts in recibidas how often the server receives it.
+        /// </summary>
+        protected void Demorar(string operacion)
+        {
+            var canal = (IContextChannel)typeof(KNmProac).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(proac);
+            canal.OperationTimeout = TimeSpan.FromSeconds(1);
+            ProacService.AlRecibir = recibida =>
+            {
+                if (recibida == operacion)
+                {
+                    Interlocked.Increment(ref recibidas);
+                    Thread.Sleep(TimeSpan.FromSeconds(2));
+                }
+            };
+        }
+
         public void Dispose()
         {
+            ProacService.AlRecibir = null;
             host.Abort();
         }
     }
