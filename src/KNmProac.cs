@@ -21,8 +21,8 @@ namespace KNmProacBD
         #region Variables Globales
 
         /// <summary>
-        /// Replaced on each Set_Appserver call; the previous channel is not closed here, and
-        /// Dispose closes only the current one.
+        /// Replaced on each Set_Appserver call, which aborts the previous channel; Dispose closes
+        /// the current one.
         /// </summary>
         IProacWcfService com;
         /// <summary>
@@ -67,6 +67,10 @@ namespace KNmProacBD
         {
             this.g_valueA = valueA;
             this.g_valueB = valueB;
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             var client = new ServiceWrapper<IProacWcfService>(valueA, valueB);
             com = client.Channel;
         }
