@@ -15,7 +15,7 @@ namespace KNmProacBD
         /// Sets the endpoint and creates the channel. It must be called first; the values are kept
         /// for automatic reconnects.
         /// </summary>
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string servidor, string puerto);
 
         /// <summary>
         /// A return value of 1 means the login was rejected.

@@ -36,8 +36,8 @@ namespace KNmProacBD
         /// The endpoint values from the last Set_Appserver call, reused by InicializaServer to
         /// rebuild the channel.
         /// </summary>
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
         string Message = "El tiempo de inactividad ha sido superado, por favor ingrese nuevamente";
 
         #endregion Variables Globales
@@ -49,7 +49,7 @@ namespace KNmProacBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             // A login result of 1 is treated as failure and surfaces the service error text.
             // ProgramLogin returns 0 on communication or timeout errors, so a failed reconnect
             // does not throw here, and the retried call then hits the channel again.
@@ -63,15 +63,15 @@ namespace KNmProacBD
         /// Must be called before any other member; until then com is null and every forwarded call
         /// fails.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
+            this.g_servidor = servidor;
+            this.g_puerto = puerto;
             if (com != null)
             {
                 ((IClientChannel)com).Abort();
             }
-            var client = new ServiceWrapper<IProacWcfService>(valueA, valueB);
+            var client = new ServiceWrapper<IProacWcfService>(servidor, puerto);
             com = client.Channel;
         }
 

@@ -8,15 +8,15 @@ namespace KactusDiscovery
     using System.ServiceModel.Description;
 
     /// <summary>
-    /// Creates the WCF client channel to the application server at net.tcp://valueA:valueB/KNmProacWCF.
+    /// Creates the WCF client channel to the application server at net.tcp://servidor:puerto/KNmProacWCF.
     /// The contract requires a session, so the binding is NetTcpBinding, without security.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
             var factory = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None),
-                new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/KNmProacWCF"));
+                new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/KNmProacWCF"));
             TiposConocidos.Aplicar(factory.Endpoint);
             Channel = factory.CreateChannel();
         }
