@@ -71,8 +71,7 @@ namespace KNmProacBD
             {
                 ((IClientChannel)com).Abort();
             }
-            var client = new ServiceWrapper<IProacWcfService>(servidor, puerto);
-            com = client.Channel;
+            com = new ServiceWrapper<IProacWcfService>(servidor, puerto).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
@@ -211,8 +210,7 @@ namespace KNmProacBD
             }
             try
             {
-                object oAS_DataRequest = com.AS_DataRequest(ProviderName, Param);
-                return oAS_DataRequest;
+                return com.AS_DataRequest(ProviderName, Param);
             }
             catch (FaultException ex)
             {
@@ -221,8 +219,7 @@ namespace KNmProacBD
             catch (CommunicationException communicationException)
             {
                 InicializaServer();
-                object oAS_DataRequest = com.AS_DataRequest(ProviderName, Param);
-                return oAS_DataRequest;
+                return com.AS_DataRequest(ProviderName, Param);
             }
             catch (System.TimeoutException timeout)
             {
@@ -240,8 +237,7 @@ namespace KNmProacBD
         {
             try
             {
-                object oAS_GetProviderNames = com.AS_GetProviderNames();
-                return oAS_GetProviderNames;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -250,8 +246,7 @@ namespace KNmProacBD
             catch (System.ServiceModel.CommunicationException communicationException)
             {
                 InicializaServer();
-                object oAS_GetProviderNames = com.AS_GetProviderNames();
-                return oAS_GetProviderNames;
+                return com.AS_GetProviderNames();
             }
             catch (System.TimeoutException timeout)
             {
@@ -267,8 +262,7 @@ namespace KNmProacBD
         {
             try
             {
-                object oAS_GetParams = com.AS_GetParams(ProviderName, ref OwnerData);
-                return oAS_GetParams;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -277,8 +271,7 @@ namespace KNmProacBD
             catch (CommunicationException communicationException)
             {
                 InicializaServer();
-                object oAS_GetParams = com.AS_GetParams(ProviderName, ref OwnerData);
-                return oAS_GetParams;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException timeout)
             {
@@ -294,8 +287,7 @@ namespace KNmProacBD
         {
             try
             {
-                object oAS_RowRequest = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return oAS_RowRequest;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -304,8 +296,7 @@ namespace KNmProacBD
             catch (CommunicationException communicationException)
             {
                 InicializaServer();
-                object oAS_RowRequest = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return oAS_RowRequest;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException timeout)
             {
@@ -356,9 +347,8 @@ namespace KNmProacBD
             try
             {
                 g_data_in = p_data_in;
-                object[] pDataIN = (object[])p_data_in;
                 object[] pDataOUT;
-                int iProgramLogin = com.ProgramLogin(pDataIN, out pDataOUT, out p_txtError);
+                int iProgramLogin = com.ProgramLogin((object[])p_data_in, out pDataOUT, out p_txtError);
                 p_data_out = pDataOUT;
                 return iProgramLogin;
             }
@@ -433,8 +423,7 @@ namespace KNmProacBD
         {
             try
             {
-                DateTime dBuscarFechaServidor = com.BuscarFechaServidor();
-                return dBuscarFechaServidor;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -489,9 +478,8 @@ namespace KNmProacBD
 
             try
             {
-                object[] pArrPro = (object[])pArrPrograma;
                 object[] pArrOUT;
-                com.BuscarPathProgramaArreglo(pArrPro, pStParams, pStTipUsua, pStCodUsua, out pArrOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pArrOUT);
                 pDataOUT = pArrOUT;
             }
             catch (FaultException ex)
@@ -520,9 +508,7 @@ namespace KNmProacBD
         {
             try
             {
-                object[] pArrLiquid = (object[])pDataIN;
-                int iGenerarRMT = com.GenerarRMT(pArrLiquid);
-                return iGenerarRMT;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -549,8 +535,7 @@ namespace KNmProacBD
         {
             try
             {
-                object[] pArrIN = (object[])pDataIN;
-                com.AsignaEmpresa(pArrIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -579,9 +564,8 @@ namespace KNmProacBD
             {
                 // Non-array input throws InvalidCastException inside the try and ends up as a
                 // COMException.
-                object[] pArrDatoIN = (object[])pDataIN;
                 object[] pArrDatoOUT;
-                int iEjecutarSQL = com.EjecutarSQL(pArrDatoIN, out pArrDatoOUT, out pStError);
+                int iEjecutarSQL = com.EjecutarSQL((object[])pDataIN, out pArrDatoOUT, out pStError);
                 pDataOUT = pArrDatoOUT;
                 return iEjecutarSQL;
             }
@@ -594,11 +578,8 @@ namespace KNmProacBD
                 // Retried after a relogin. The SQL may run twice if the first request reached the
                 // service.
                 InicializaServer();
-                // The cast is repeated because the variables from the try block are out of scope
-                // in the handler.
-                object[] pArrDatoIN = (object[])pDataIN;
                 object[] pArrDatoOUT;
-                int iEjecutarSQL = com.EjecutarSQL(pArrDatoIN, out pArrDatoOUT, out pStError);
+                int iEjecutarSQL = com.EjecutarSQL((object[])pDataIN, out pArrDatoOUT, out pStError);
                 pDataOUT = pArrDatoOUT;
                 return iEjecutarSQL;
             }
@@ -620,9 +601,8 @@ namespace KNmProacBD
         {
             try
             {
-                object[] pArrDataIn = (object[])pDataIn;
                 object[] pArrDataOut;
-                int iExecRemoteFunction = com.ExecRemoteFunction(FunctionName, pArrDataIn, out pArrDataOut, out pStError);
+                int iExecRemoteFunction = com.ExecRemoteFunction(FunctionName, (object[])pDataIn, out pArrDataOut, out pStError);
                 pDataOut = pArrDataOut;
                 return iExecRemoteFunction;
             }
