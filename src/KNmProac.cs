@@ -115,7 +115,7 @@ namespace KNmProacBD
                 // since the service did receive the call.
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException communicationException)
+            catch (CommunicationException)
             {
                 // On a transport error the session is rebuilt and the call is made once more; a
                 // second failure propagates uncaught from this handler.
@@ -173,14 +173,14 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException communicationException)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 object oAS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
                 Params = "";
                 return oAS_GetRecords;
             }
-            catch (System.TimeoutException timeout)
+            catch (System.TimeoutException)
             {
                 InicializaServer();
                 object oAS_GetRecords = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Param, ref OwnerData);
@@ -216,7 +216,7 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException communicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, Param);
@@ -243,7 +243,7 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (System.ServiceModel.CommunicationException communicationException)
+            catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -268,7 +268,7 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException communicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -293,7 +293,7 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException communicationException)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
@@ -573,7 +573,7 @@ namespace KNmProacBD
             {
                 throw new System.Runtime.InteropServices.COMException(ex.Message);
             }
-            catch (CommunicationException communicationException)
+            catch (CommunicationException)
             {
                 // Retried after a relogin. The SQL may run twice if the first request reached the
                 // service.
